@@ -1,0 +1,10 @@
+namespace Platform.Receipts.Primitives.Documents;
+
+public enum Type
+{
+	Unknown,
+	Universal,
+	RussianFns,
+	Netmonet,
+	UniversalPreliminary,
+}

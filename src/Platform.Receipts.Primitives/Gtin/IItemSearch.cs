@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Platform.Receipts.Primitives.Gtin;
+
+internal interface IItemSearch
+{
+	IReadOnlyCollection<(string Serial, string Gtin)> Get();
+}

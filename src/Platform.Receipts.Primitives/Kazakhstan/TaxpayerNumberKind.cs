@@ -1,0 +1,7 @@
+namespace Platform.Receipts.Primitives.Kazakhstan;
+
+public enum TaxpayerNumberKind
+{
+	Business,
+	Individual
+}

@@ -1,0 +1,3 @@
+namespace Platform.Receipts.Primitives.Gtin;
+
+public record ReceiptItemProperties(string? Gtin, string? SerialNumber);
