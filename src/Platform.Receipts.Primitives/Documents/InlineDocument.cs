@@ -10,7 +10,6 @@ namespace Platform.Receipts.Primitives.Documents;
 
 using Core.Contracts.Receipt.Qr;
 using System.Linq;
-using Type = Documents.Type;
 
 /// <summary>
 ///     Отличие от <see cref="Document" />:
@@ -89,7 +88,7 @@ public record InlineDocument(
                   return kv;
               })
               .Where(kv => !shouldRewriteInternalDocumentNumber || shouldRewriteInternalDocumentNumber
-                           && kv.Key != PropertyNames.UniversalInline.InternalDocumentNumber)
+                           && !string.Equals(kv.Key, PropertyNames.UniversalInline.InternalDocumentNumber, StringComparison.OrdinalIgnoreCase))
               .ToDictionary();
 
         if (shouldRewriteInternalDocumentNumber)
@@ -128,7 +127,7 @@ public record InlineDocument(
         if (Properties?.ContainsKey(PropertyNames.UniversalInline.InternalDocumentNumber) ?? false)
             return this;
 
-        var properties = Properties?.ToDictionary(x => x.Key, x => x.Value)
+        var properties = Properties?.ToDictionary(x => x.Key, x => x.Value, StringComparer.OrdinalIgnoreCase)
                       ?? new Dictionary<string, object>();
 
         properties.Add(PropertyNames.UniversalInline.InternalDocumentNumber, internalDocumentNumber);

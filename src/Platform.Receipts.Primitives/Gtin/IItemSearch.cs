@@ -4,5 +4,5 @@ namespace Platform.Receipts.Primitives.Gtin;
 
 internal interface IItemSearch
 {
-	IReadOnlyCollection<(string Serial, string Gtin)> Get();
+	IReadOnlyCollection<(string TargetProperty, string? Value)> Get();
 }

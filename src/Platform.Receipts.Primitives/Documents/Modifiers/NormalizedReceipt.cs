@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using Platform.Receipts.Primitives.Serializations;
 
 namespace Platform.Receipts.Primitives.Documents.Modifiers;
 

@@ -38,7 +38,7 @@ public static class ReceiptRawNormalizer
         if ((decimal)reading.Unexplained > maxDiff)
             throw new TotalsMismatchException(
                 $"Total {Money(raw.Total)} differs from items sum {Money(reading.ItemsAfter)} by {Money(reading.Extra)}, " +
-                $"not explained by printed modifiers ({Money(printedCheckModifier)}) and exceeding {MaxUnexplainedMismatchShare:P0} ({reading.Hypothesis})");
+                $"not explained by printed modifiers ({Money(printedCheckModifier)}) and exceeding {MaxUnexplainedMismatchShare:P0} ({reading.Hypothesis.Name})");
 
         // A sub-ruble difference lands on the single item it rounds to a whole ruble; any other difference
         // is spread over the items by their totals.
