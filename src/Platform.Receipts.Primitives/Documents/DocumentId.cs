@@ -26,8 +26,8 @@ public static class DocumentId
     // Localization ids are compared ignoring case, as Localization.IsEqual does.
     private static string?[] Parts(Localization localization, DateTime createdAt, long total) =>
     [
-        localization.LocalityId?.Trim().ToLowerInvariant(),
-        localization.LanguageId?.Trim().ToLowerInvariant(),
+        localization.LocalityId?.ToLowerInvariant(),
+        localization.LanguageId?.ToLowerInvariant(),
         createdAt.ToString("yyyyMMddTHHmmss", CultureInfo.InvariantCulture),
         total.ToString(CultureInfo.InvariantCulture),
     ];
