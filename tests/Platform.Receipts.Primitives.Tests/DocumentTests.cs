@@ -73,6 +73,7 @@ public class DocumentTests
         var errors = new InlineDocument.Validator().Validate(document).Errors.Select(x => $"{x.PropertyName}: {x.ErrorMessage}");
 
         Assert.True(new InlineDocument.Validator().Validate(Read("Universal", "{}")).IsValid);
+        Assert.All(new InlineDocument.Validator().Validate(document with { Items = null! }).Errors, x => Assert.NotEqual("itemsSumMismatchTotal", x.ErrorMessage));
         Assert.Equal(
             ["Localization.LanguageId: tooLong", "Type: invalid", "Items[0].Name: missing", "Items[0].Name: tooShort", "Currency: tooShort", "Total: itemsSumMismatchTotal"],
             errors);
@@ -99,7 +100,7 @@ public class DocumentTests
     {
         var document = Read("Universal", """{"retailName": "Shop"}""").ToDocument() with
         {
-            Properties = new Dictionary<string, object> { ["RetailName"] = "Shop", ["tableNumber"] = 7L, ["paid"] = true, ["vatLines"] = new[] { new { rate = 12 } } }
+            Properties = new Dictionary<string, object> { ["RetailName"] = "Shop", ["tableNumber"] = 7L, ["quantity"] = 0.35, ["paid"] = true, ["vatLines"] = new[] { new { rate = 12 } } }
         };
         var options = new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase };
 
@@ -109,6 +110,7 @@ public class DocumentTests
         Assert.Contains("\"retailName\":\"Shop\"", json);
         Assert.Equal("Shop", read.Properties["RETAILNAME"]);
         Assert.Equal(7L, read.Properties["tableNumber"]);
+        Assert.Equal(0.35, read.Properties["quantity"]);
         Assert.Equal(true, read.Properties["paid"]);
         Assert.Equal(12, ((JsonElement)read.Properties["vatLines"])[0].GetProperty("rate").GetInt32());
     }

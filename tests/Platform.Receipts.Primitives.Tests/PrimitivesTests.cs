@@ -87,5 +87,6 @@ public class PrimitivesTests
         Assert.Equal(new Guid("00010203-0405-0607-0809-0a0b0c0d0e0f"), GuidExtensions.FromByteArray([0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15]));
         Assert.Throws<ArgumentOutOfRangeException>(() => GuidExtensions.FromByteArray(new byte[15]));
         Assert.Equal(DateTimeKind.Unspecified, DateTime.UtcNow.ToDocumentCreatedAt().Kind);
+        Assert.Equal(new DateTime(2026, 11, 20, 13, 45, 10), new DateTimeOffset(2026, 11, 20, 13, 45, 10, TimeSpan.FromHours(5)).ToDocumentCreatedAt());
     }
 }

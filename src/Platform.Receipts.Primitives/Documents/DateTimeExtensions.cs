@@ -12,5 +12,5 @@ public static class DateTimeExtensions
     /// В первую очередь для Created подлежащего отправке документа.
     /// </summary>
     public static DateTime ToDocumentCreatedAt(this DateTimeOffset dt) =>
-        DateTime.SpecifyKind(dt.LocalDateTime, DateTimeKind.Unspecified);
+        DateTime.SpecifyKind(dt.DateTime, DateTimeKind.Unspecified);
 }

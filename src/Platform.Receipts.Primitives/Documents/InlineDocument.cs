@@ -230,7 +230,8 @@ public record InlineDocument(
 
                         return documentTotal == itemsTotal;
                     })
-               .WithMessage("itemsSumMismatchTotal");
+               .WithMessage("itemsSumMismatchTotal")
+               .When(document => document.Items != null);
         }
     }
 }

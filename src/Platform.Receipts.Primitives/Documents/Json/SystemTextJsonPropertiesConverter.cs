@@ -40,7 +40,7 @@ public sealed class SystemTextJsonPropertiesConverter : JsonConverter<IReadOnlyD
 					value = reader.GetString()!;
 					break;
 				case JsonTokenType.Number:
-					value = reader.GetInt64();
+					value = reader.TryGetInt64(out var integer) ? integer : (object)reader.GetDouble();
 					break;
 				case JsonTokenType.True:
 					value = true;
