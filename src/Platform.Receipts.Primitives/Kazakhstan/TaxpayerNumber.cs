@@ -33,10 +33,10 @@ public static class TaxpayerNumber
 
     public static bool HasBusinessNumberStructure(IReadOnlyList<int> digits)
     {
-        var oktmo = digits[2] * 10 + digits[3];
+        var month = digits[2] * 10 + digits[3];
         var organizationType = digits[4];
         var registrar = digits[5];
-        return oktmo is >= 1 and <= Length
+        return month is >= 1 and <= 12
                && organizationType is >= 4 and <= 6
                && registrar is >= 0 and <= 3;
     }
@@ -48,9 +48,9 @@ public static class TaxpayerNumber
             return false;
 
         var year = digits[0] * 10 + digits[1];
-        var oktmo = digits[2] * 10 + digits[3];
+        var month = digits[2] * 10 + digits[3];
         var day = digits[4] * 10 + digits[5];
-        if (oktmo is < 1 or > Length)
+        if (month is < 1 or > 12)
             return false;
 
         var century = gender switch
@@ -60,7 +60,7 @@ public static class TaxpayerNumber
             _ => 2000
         };
         var fullYear = century + year;
-        return day is >= 1 && day <= DateTime.DaysInMonth(fullYear, oktmo);
+        return day is >= 1 && day <= DateTime.DaysInMonth(fullYear, month);
     }
 
     private static int[]? ToDigits(string? value)
