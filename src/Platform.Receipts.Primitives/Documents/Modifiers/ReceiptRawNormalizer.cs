@@ -35,7 +35,7 @@ public static class ReceiptRawNormalizer
             OrderBy(x => x.Unexplained).First();
         var maxDiff = Math.Max(Math.Abs(raw.Total), Math.Abs(reading.ItemsAfter)) * MaxUnexplainedMismatchShare;
 
-        if ((decimal)reading.Unexplained > maxDiff)
+        if (reading.Unexplained > maxDiff)
             throw new TotalsMismatchException(
                 $"Total {Money(raw.Total)} differs from items sum {Money(reading.ItemsAfter)} by {Money(reading.Extra)}, " +
                 $"not explained by printed modifiers ({Money(printedCheckModifier)}) and exceeding {MaxUnexplainedMismatchShare:P0} ({reading.Hypothesis.Name})");
@@ -68,18 +68,18 @@ public static class ReceiptRawNormalizer
                 modifiers[i] += spread[i];
         }
 
-        var items2 = totals.Select((total, i) => new NormalizedItem(total, modifiers[i] == 0 ? null : modifiers[i], raw.Items[i].Total)).ToArray();
-        var unattributedDiscount = modifiers.Sum();
+        var normalizedItems = totals.Select((total, i) => new NormalizedItem(total, modifiers[i] == 0 ? null : modifiers[i], raw.Items[i].Total)).ToArray();
+        var totalModifier = modifiers.Sum();
 
         var summary = new TotalsNormalization(
-            1,
+            TotalsNormalization.CurrentVersion,
             raw.Items.Where((item, i) => item.Total != totals[i]).Any(),
             reading.Role == CheckModifierRole.OnCheck && rounded == null ? reading.Extra : null);
 
         return new NormalizedReceipt(
             raw.Total,
-            unattributedDiscount == 0 ? null : unattributedDiscount,
-            items2,
+            totalModifier == 0 ? null : totalModifier,
+            normalizedItems,
             PrintedLines(raw, items, reading),
             rounded is { } item ? $"{reading.Describe()}; {Money(reading.Extra)} is the rounding of item {item + 1} «{items[item].Name}»" : reading.Describe(),
             reading.Unexplained > 0 ? $"Unexplained mismatch {Money(reading.Extra)} between total {Money(raw.Total)} and items sum {Money(reading.ItemsAfter)} is covered by a compensation modifier" : null,
@@ -99,10 +99,10 @@ public static class ReceiptRawNormalizer
 
         for (var i = 0; i < totals.Count; i++)
         {
-            var round = totals[i] % MinorUnitsPerCurrencyUnit != 0;
-            var hanged = (totals[i] + amount) % MinorUnitsPerCurrencyUnit == 0;
+            var fractional = totals[i] % MinorUnitsPerCurrencyUnit != 0;
+            var becomesWhole = (totals[i] + amount) % MinorUnitsPerCurrencyUnit == 0;
 
-            if (round && hanged)
+            if (fractional && becomesWhole)
             {
                 if (result != null)
                     return null;
@@ -125,8 +125,8 @@ public static class ReceiptRawNormalizer
         if (result.Length == 0 || amount == 0)
             return result;
 
-        var total = weights.Select(w => Math.Max(w, 0L)).ToArray();
-        var sum = total.Sum();
+        var nonNegativeWeights = weights.Select(w => Math.Max(w, 0L)).ToArray();
+        var sum = nonNegativeWeights.Sum();
 
         if (sum == 0)
         {
@@ -135,9 +135,9 @@ public static class ReceiptRawNormalizer
         }
 
         for (var i = 0; i < result.Length; i++)
-            result[i] = (long)Math.Round(amount * (decimal)total[i] / sum, MidpointRounding.AwayFromZero);
+            result[i] = (long)Math.Round(amount * (decimal)nonNegativeWeights[i] / sum, MidpointRounding.AwayFromZero);
 
-        var biggest = Array.IndexOf(total, total.Max());
+        var biggest = Array.IndexOf(nonNegativeWeights, nonNegativeWeights.Max());
         result[biggest] += amount - result.Sum();
 
         return result;
