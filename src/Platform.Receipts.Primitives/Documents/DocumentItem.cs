@@ -11,8 +11,8 @@ namespace Platform.Receipts.Primitives.Documents;
 /// Represents a document item source that can be sent to a service provider.
 /// </summary>
 /// <param name="Name"> An available name of an item. </param>
-/// <param name="TotalModifier"> Minor items of item's total price. </param>
-/// <param name="Total"> Total minor items of item's price. </param>
+/// <param name="TotalModifier"> Minor units of item's total price. </param>
+/// <param name="Total"> Total minor units of item's price. </param>
 /// <param name="Quantity"> Quantity of units, e.g. 1.300Kg, 4.89L, 1pcs etc. </param>
 /// <param name="Price"> Price per item unit, i.e. quantity. </param>
 /// <param name="Properties"> Service specific item's properties and additional information. </param>
@@ -31,7 +31,7 @@ public record DocumentItem(
             ? receiptItem.Quantity is {} q ? (decimal)q : (decimal?)null
             : DeriveQuantity(receiptItem.Sum, receiptItem.Price);
 
-        var item = new DocumentItem(
+        return new DocumentItem(
             receiptItem.Name,
             null,
             receiptItem.Sum,
@@ -47,8 +47,6 @@ public record DocumentItem(
             .Where(kv => kv.Value != null)
             .ToImmutableDictionary(kv => kv.Key, kv => kv.Value)
             );
-
-        return item;
     }
     public InlineDocumentItem ToInline() => new(Name, TotalModifier, Total, Quantity, Price, Properties);
 

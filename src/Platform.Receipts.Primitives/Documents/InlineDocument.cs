@@ -87,8 +87,8 @@ public record InlineDocument(
 
                   return kv;
               })
-              .Where(kv => !shouldRewriteInternalDocumentNumber || shouldRewriteInternalDocumentNumber
-                           && !string.Equals(kv.Key, PropertyNames.UniversalInline.InternalDocumentNumber, StringComparison.OrdinalIgnoreCase))
+              .Where(kv => !shouldRewriteInternalDocumentNumber
+                           || !string.Equals(kv.Key, PropertyNames.UniversalInline.InternalDocumentNumber, StringComparison.OrdinalIgnoreCase))
               .ToDictionary();
 
         if (shouldRewriteInternalDocumentNumber)

@@ -4,7 +4,6 @@ using System.Linq;                                // SkipWhile
 using System.Text;                                // StringBuilder
 using System.Text.Json;                           // JsonElement
 using Newtonsoft.Json.Linq;                       // JValue
-using Platform.Receipts.Primitives.Documents;     // PropertyNames
 
 namespace Platform.Receipts.Primitives.Documents;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;          // IReadOnlyDictionary, Dictionary, I
 using System.Linq;                         // FirstOrDefault, Any
 using System.Text.Json;                    // JsonValueKind, JsonElement
 using Newtonsoft.Json.Linq;                // JValue, JTokenType
-using Platform.Receipts.Primitives.Documents;
 namespace Platform.Receipts.Primitives.Documents.Modifiers;
 
 public static class OriginalTotal
@@ -37,7 +36,7 @@ public static class OriginalTotal
             case long l: 
                 return l;
             case int i: 
-                return (long)i;
+                return i;
             case decimal d when d == decimal.Truncate(d): 
                 // tolerate 1893900.0m — a whole decimal converts exactly
                 return (long)d;

@@ -1,5 +1,3 @@
-using Platform.Receipts.Primitives.Documents;
-
 namespace Platform.Receipts.Primitives.Documents.Modifiers;
 
 /// <summary>Raw → <see cref="NormalizedReceipt"/>. See <see cref="Normalize"/>.</summary>
